@@ -1,0 +1,31 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class BoxScript : MonoBehaviour
+{
+	private ControllerScript controlScript;
+
+	// Use this for initialization
+	void Start ()
+	{
+		// Assumes the box sits two levels below the object holding ControllerScript; a different
+		// hierarchy leaves this null.
+		controlScript = this.transform.parent.parent.GetComponent<ControllerScript> ();
+	}
+	
+	void OnMouseDown ()
+	{
+		if (!ControllerScript.isPause && !ControllerScript.isCalculate) {
+			StartCoroutine (controlScript.BoxClick (this.name.Replace ("Box", string.Empty)));
+		}
+
+		// Runs after the normal click check, so during the tutorial a tap can start BoxClick twice
+		// when neither flag blocks it.
+		if (ControllerScript.isTutorials == true) {
+			ControllerScript.isTutorials = false;
+			StartCoroutine (controlScript.BoxClick (this.name.Replace ("Box", string.Empty)));
+			StartCoroutine (controlScript.ActiveAnimation2Tutorials ());
+
+		}
+	}
+}
