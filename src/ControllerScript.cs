@@ -213,7 +213,7 @@ public class ControllerScript : MonoBehaviour
 		}
 		else {
 			isPause = true;
-			if (scoreCount > bestCount) {
+			if (scoreCount >= bestCount) {
 				bestCount = scoreCount;
 				PlayerPrefs.SetInt ("best", bestCount);
 			}	
