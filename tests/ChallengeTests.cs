@@ -1,0 +1,145 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class ChallengeTests
+{
+	static string Time (Scene scene) => scene.challenge.txtTime.GetComponent<UnityEngine.UI.Text> ().text;
+
+	[Fact]
+	public void FirstChallengeIsTheTutorial ()
+	{
+		var scene = Play.Start ();
+		var screen = scene.Run ("press ButtonPlayChallenger");
+		var board = scene.Board ();
+		Assert.Equal ("333", board [4].Substring (2, 3));
+		Assert.Equal (77, string.Concat (board).Count (c => "012".Contains (c)));
+		Assert.Contains ("panels: cvTutorials\n", screen);
+
+		Assert.StartsWith ("nothing to tap", scene.Run ("click Box0-0"));
+		scene.Tap ((3, 4));
+		Assert.Equal (45, scene.Score ());
+		Assert.Contains ("cvTutorials(isActive)", scene.Run ("wait 1"));
+
+		screen = scene.Run ("press ButtonOKTutorials");
+		Assert.Contains ("cvStartgame", screen);
+		Assert.All (scene.Board (), row => Assert.Matches ("^[012]{8}$", row));
+		Assert.Contains ("time: 0:59", scene.Run ("wait 2"));
+	}
+
+	[Fact]
+	public void RoundDealsThreeTypesAndRunsTheClockAfterTheStartPanel ()
+	{
+		var scene = Play.Start (() => PlayerPrefs.SetInt ("first", 1));
+		var screen = scene.Run ("press ButtonPlayChallenger");
+		Assert.Equal (10, scene.Board ().Count);
+		Assert.All (scene.Board (), row => Assert.Matches ("^[012]{8}$", row));
+		Assert.Contains ("time: 1:0", screen);
+		Assert.Contains ("panels: cvStartgame\n", screen);
+
+		screen = scene.Run ("wait 1.9");
+		Assert.Equal ("1:0", Time (scene));
+		screen = scene.Run ("wait 0.1");
+		Assert.Contains ("time: 0:59", screen);
+		Assert.Contains ("panels: \n", screen);
+		scene.Run ("wait 1");
+		Assert.Equal ("0:58", Time (scene));
+	}
+
+	[Fact]
+	public void TapClearsAGroupScoresAndBuildsACombo ()
+	{
+		var (scene, first) = Play.ChallengeWith (n => n >= 2 && n < 5);
+		int n = Play.Group (scene.Board (), first.x, first.y).Count;
+		scene.Tap (first);
+		Assert.Equal (5 * n * n, scene.Score ());
+		Assert.DoesNotContain ('.', string.Concat (scene.Board ()));
+
+		var second = Play.FindGroup (scene.Board (), m => m >= 2 && m < 5).Value;
+		int m = Play.Group (scene.Board (), second.x, second.y).Count;
+		var screen = scene.Tap (second);
+		Assert.Equal (5 * n * n + 5 * m * m, scene.Score ());
+		Assert.Contains ("combo: COMBO 2", screen);
+
+		var lone = Play.FindGroup (scene.Board (), size => size == 1).Value;
+		screen = scene.Tap (lone);
+		Assert.Equal (5 * n * n + 5 * m * m, scene.Score ());
+		Assert.DoesNotContain ("combo:", screen);
+	}
+
+	[Fact]
+	public void BombFromFiveClearsItsSquareAndAddsTime ()
+	{
+		var (scene, cell) = Play.ChallengeWith (n => n == 5);
+		scene.Tap (cell, 2.5f);
+		var board = scene.Board ();
+		Assert.Equal (1, Play.Count (board, '7'));
+		int y = board.FindIndex (row => row.Contains ('7')), x = board [y].IndexOf ('7');
+		var square = Enumerable.Range (x - 2, 5).SelectMany (i => Enumerable.Range (y - 2, 5).Select (j => (i, j))).Where (c => c.i >= 0 && c.i < 8 && c.j >= 0 && c.j < 10).ToList ();
+		Assert.All (square, c => Assert.Contains (board [c.j] [c.i], "012347"));
+		int score = scene.Score ();
+
+		scene.Run ("click Box" + x + "-" + y);
+		scene.Run ("click btnPause");
+		int time = ControllerScript.timeCount;
+		scene.Run ("wait 2");
+		Assert.Equal (time + 3, ControllerScript.timeCount);
+		int cleared = square.Count - 1;
+		Assert.Equal (score + 5 * cleared * cleared, scene.Score ());
+	}
+
+	[Fact]
+	public void ClockEndsTheRoundWithTheRatePrompt ()
+	{
+		var (scene, cell) = Play.ChallengeWith (n => n >= 2 && n < 5);
+		var screen = scene.Tap (cell);
+		Assert.Equal ("isShow", scene.challenge.objHigh.GetComponent<Animator> ().lastTrigger);
+		int score = scene.Score ();
+
+		Assert.DoesNotContain ("last10s", scene.Run ("wait 47"));
+		screen = scene.Run ("wait 1");
+		Assert.Contains ("last10s", screen);
+		Assert.Contains ("tick(Clone)", Children (scene.ui.objSounds));
+
+		screen = scene.Run ("wait 10");
+		Assert.Contains ("time: 0:0", screen);
+		Assert.Contains ("panels: cvRate\n", screen);
+		Assert.Equal (score, PlayerPrefs.GetInt ("best"));
+		Assert.Equal (score.ToString (), scene.challenge.txtScoreOver.GetComponent<UnityEngine.UI.Text> ().text);
+		var board = scene.Board ();
+		scene.Tap (cell);
+		Assert.Equal (board, scene.Board ());
+	}
+
+	static string Children (GameObject obj) => string.Join (",", Enumerable.Range (0, obj.transform.childCount).Select (i => obj.transform.GetChild (i).name));
+
+	[Fact]
+	public void PauseStopsTheClockAndResumeRunsIt ()
+	{
+		var scene = Play.Challenge (1);
+		var screen = scene.Run ("click btnPause");
+		Assert.Contains ("panels: cvPause\n", screen);
+		Assert.Equal ("0:59", Time (scene));
+		scene.Run ("wait 3");
+		Assert.Equal ("0:59", Time (scene));
+
+		screen = scene.Run ("press ButtonResume");
+		Assert.Contains ("cvPause(isHide)", screen);
+		screen = scene.Run ("wait 0.5");
+		Assert.Contains ("time: 0:58", screen);
+		Assert.Contains ("panels: \n", screen);
+		scene.Run ("wait 1");
+		Assert.Equal ("0:57", Time (scene));
+	}
+
+	[Theory]
+	[InlineData (4, "")]
+	[InlineData (9, "7")]
+	[InlineData (10, "8")]
+	public void GroupSizeDecidesThePieceLeft (int size, string piece)
+	{
+		var (scene, cell) = Play.ChallengeWith (n => n == size);
+		scene.Tap (cell);
+		Assert.Equal (piece, string.Concat (string.Concat (scene.Board ()).Where (c => "789".Contains (c))));
+	}
+}
