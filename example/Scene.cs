@@ -157,6 +157,9 @@ public class Scene
 		ui.btnSound0 = Make ("btnSound0", cvMenu.transform, typeof (RectTransform), typeof (Button), typeof (Image)).GetComponent<Button> ();
 		ui.btnSound1 = Make ("btnSound1", cvPause.transform, typeof (RectTransform), typeof (Button), typeof (Image)).GetComponent<Button> ();
 		ui.btnSound2 = Make ("btnSound2", cvPauseClassic.transform, typeof (RectTransform), typeof (Button), typeof (Image)).GetComponent<Button> ();
+		ui.btnSound0.GetComponent<Image> ().sprite = ui.sprSounds [0];
+		ui.btnSound1.GetComponent<Image> ().sprite = ui.sprSounds [2];
+		ui.btnSound2.GetComponent<Image> ().sprite = ui.sprSounds [2];
 		ui.objChallenger = objChallenger;
 		ui.UIChallenger = UIChallenger;
 		ui.objClassic = objClassic;

@@ -14,7 +14,7 @@ namespace UnityEngine
 	{
 		static Dictionary<string, int> values;
 
-		static string FilePath => Path.Combine (Environment.GetFolderPath (Environment.SpecialFolder.ApplicationData), Application.identifier, "PlayerPrefs.txt");
+		static string FilePath => Path.Combine (Environment.GetFolderPath (Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), Application.identifier, "PlayerPrefs.txt");
 
 		/// <summary>Loads the saved values on first use.</summary>
 		static Dictionary<string, int> Values {

@@ -142,4 +142,74 @@ public class ChallengeTests
 		scene.Tap (cell);
 		Assert.Equal (piece, string.Concat (string.Concat (scene.Board ()).Where (c => "789".Contains (c))));
 	}
+
+	[Fact]
+	public void StarNextToAGroupClearsEveryGemOfItsType ()
+	{
+		var (scene, cell) = Play.ChallengeWith (n => n >= 10);
+		scene.Tap (cell, 2.5f);
+		var board = scene.Board ();
+		var next = Play.FindGroup (board, n => n >= 2 && n < 5, "79");
+		var group = Play.Group (board, next.Value.x, next.Value.y);
+		Assert.Equal (1, group.SelectMany (c => Play.Neighbours (board, c.x, c.y)).Distinct ().Count (c => board [c.y] [c.x] == '8'));
+		int cleared = Play.Count (board, board [next.Value.y] [next.Value.x]) + 1;
+		int score = scene.Score ();
+
+		scene.Tap (next.Value, 2);
+		Assert.Equal (score + 5 * cleared * cleared, scene.Score ());
+	}
+
+	[Theory]
+	[InlineData (393, 7, 0, 7, 2)]
+	[InlineData (939, 4, 0, 2, 3, 1, 4)]
+	public void LineClearerFromAFortyClearEmptiesItsColumnsUpToTheEdge (int seed, params int[] taps)
+	{
+		var scene = Play.Challenge (seed);
+		for (int i = 0; i < taps.Length; i += 2) {
+			Assert.Equal (0, Play.Count (scene.Board (), '9'));
+			scene.Tap ((taps [i], taps [i + 1]), 1.5f);
+		}
+		var board = scene.Board ();
+		Assert.Equal (1, Play.Count (board, '9'));
+		int y = board.FindIndex (row => row.Contains ('9')), x = board [y].IndexOf ('9');
+		Assert.True (x == 0 || x == 7);
+		Assert.DoesNotContain ('7', string.Concat (board.Select (row => row.Substring (System.Math.Max (x - 1, 0), 2))));
+		scene.Run ("wait 2");
+		int score = scene.Score ();
+
+		scene.Tap ((x, y), 3);
+		Assert.Equal (score + 5 * 19 * 19, scene.Score ());
+	}
+
+	[Fact]
+	public void TenthComboInARowDoublesTheScore ()
+	{
+		var scene = Play.Challenge (1);
+		for (int combo = 1; combo < 10; combo++)
+			scene.Tap (Play.FindGroup (scene.Board (), n => n >= 2 && n < 5).Value, 0.6f);
+		var cell = Play.FindGroup (scene.Board (), n => n >= 2 && n < 5).Value;
+		int n = Play.Group (scene.Board (), cell.x, cell.y).Count, score = scene.Score ();
+
+		var screen = scene.Tap (cell, 0.6f);
+		Assert.Contains ("combo: COMBO 10  multiplier: Score x 2", screen);
+		Assert.Equal (score + 2 * 5 * n * n, scene.Score ());
+	}
+
+	[Fact]
+	public void RatedPlayersAndLaterRoundsGetTheGameOverPanel ()
+	{
+		var scene = Play.Start (() => {
+			PlayerPrefs.SetInt ("first", 1);
+			PlayerPrefs.SetInt ("rate", 1);
+		});
+		scene.Run ("press ButtonPlayChallenger");
+		Assert.Contains ("panels: cvGameover\n", scene.Run ("wait 62"));
+
+		scene = Play.Start (() => PlayerPrefs.SetInt ("first", 1));
+		scene.Run ("press ButtonPlayChallenger");
+		Assert.Contains ("panels: cvRate\n", scene.Run ("wait 62"));
+		scene.Run ("press ButtonNo");
+		scene.Run ("press ButtonReplay");
+		Assert.Contains ("panels: cvGameover\n", scene.Run ("wait 63"));
+	}
 }
