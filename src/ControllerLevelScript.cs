@@ -560,13 +560,13 @@ public class ControllerLevelScript : MonoBehaviour
                     else
                         txtStageNext.text = "0" + StageC;
 
-                    // Recomputed for the next-stage panel. Here the increments stop at 3000.
+                    // Recomputed for the next-stage panel, as StartGame computes it.
                     TargetC = StageC * 1400;
                     int xTargetPlus = 0;
                     for (int i = 0; i < StageC; i++)
                     {
                         TargetC += xTargetPlus;
-                        if (xTargetPlus < 3000)
+                        if (xTargetPlus < 3200)
                             xTargetPlus += 200;
                     }
                     txtTargetNext.text = TargetC.ToString("#,##0").Replace(',', '.');

@@ -33,6 +33,16 @@ public class ClassicTests
 	}
 
 	[Fact]
+	public void NextPanelShowsTheTargetTheNextStagePlays ()
+	{
+		var scene = Play.Classic (60000, 17, Bottom ("..........", "A.........", "A........."));
+		scene.Run ("click 0-9");
+		scene.Run ("click 0-9");
+		var target = scene.Run ("wait 6").Split ("nextTarget: ") [1].Split ("  ") [0];
+		Assert.Contains ("stage: 18  target: " + target + "  ", scene.Run ("press ButtonNextClassic"));
+	}
+
+	[Fact]
 	public void FirstTapPreviewsSecondTapRemovesAndScores ()
 	{
 		var scene = Play.Classic (1390, 1, Bottom ("B.........", "AC.......E", "AD.......E"));
