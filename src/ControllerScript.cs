@@ -552,6 +552,7 @@ public class ControllerScript : MonoBehaviour
 
 			} else {
 				countCombo = 0;
+				countEat = 0;
 				objScoreX.SetActive (false);
 				ResetCombo ();
 				for (int i = 0; i < listLighting.Count; i++) {

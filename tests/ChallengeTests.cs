@@ -144,18 +144,22 @@ public class ChallengeTests
 	}
 
 	[Fact]
-	public void StarNextToAGroupClearsEveryGemOfItsType ()
+	public void StarNextToAGroupClearsEveryGemOfItsTypeAndNextToALoneGemNothing ()
 	{
 		var (scene, cell) = Play.ChallengeWith (n => n >= 10);
 		scene.Tap (cell, 2.5f);
 		var board = scene.Board ();
-		var next = Play.FindGroup (board, n => n >= 2 && n < 5, "79");
-		var group = Play.Group (board, next.Value.x, next.Value.y);
-		Assert.Equal (1, group.SelectMany (c => Play.Neighbours (board, c.x, c.y)).Distinct ().Count (c => board [c.y] [c.x] == '8'));
-		int cleared = Play.Count (board, board [next.Value.y] [next.Value.x]) + 1;
+		var lone = Play.FindGroup (board, n => n == 1, "79", true).Value;
 		int score = scene.Score ();
+		scene.Tap (lone, 2.5f);
+		Assert.Equal (board, scene.Board ());
+		Assert.Equal (score, scene.Score ());
 
-		scene.Tap (next.Value, 2);
+		var next = Play.FindGroup (board, n => n >= 2 && n < 5, "79", true).Value;
+		var group = Play.Group (board, next.x, next.y);
+		Assert.Equal (1, group.SelectMany (c => Play.Neighbours (board, c.x, c.y)).Distinct ().Count (c => board [c.y] [c.x] == '8'));
+		int cleared = Play.Count (board, board [next.y] [next.x]) + 1;
+		scene.Tap (next, 2);
 		Assert.Equal (score + 5 * cleared * cleared, scene.Score ());
 	}
 

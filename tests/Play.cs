@@ -87,14 +87,15 @@ static class Play
 		return new[] { (x - 1, y), (x + 1, y), (x, y - 1), (x, y + 1) }.Where (c => c.Item1 >= 0 && c.Item2 >= 0 && c.Item1 < board [0].Length && c.Item2 < board.Count);
 	}
 
-	/// <summary>The first gem whose group size fits and touches none of the given pieces.</summary>
-	public static (int x, int y)? FindGroup (List<string> board, Func<int, bool> size, string untouched = "789")
+	/// <summary>The first gem whose group size fits, touches none of the untouched pieces and, when given, a star.</summary>
+	public static (int x, int y)? FindGroup (List<string> board, Func<int, bool> size, string untouched = "789", bool star = false)
 	{
 		for (int y = 0; y < board.Count; y++) {
 			for (int x = 0; x < board [0].Length; x++) {
 				if ("01234".Contains (board [y] [x])) {
 					var group = Group (board, x, y);
-					if (size (group.Count) && !group.SelectMany (c => Neighbours (board, c.x, c.y)).Any (c => untouched.Contains (board [c.y] [c.x])))
+					var around = group.SelectMany (c => Neighbours (board, c.x, c.y)).Select (c => board [c.y] [c.x]);
+					if (size (group.Count) && !around.Any (untouched.Contains) && (!star || around.Contains ('8')))
 						return (x, y);
 				}
 			}
