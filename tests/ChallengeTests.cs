@@ -89,6 +89,27 @@ public class ChallengeTests
 	}
 
 	[Fact]
+	public void BombInABlastGoesOffInTurn ()
+	{
+		var scene = Play.Challenge (31);
+		scene.Tap ((5, 4), 2.5f);
+		scene.Tap ((3, 2), 2.5f);
+		var board = scene.Board ();
+		Assert.Equal ('7', board [3] [3]);
+		Assert.Equal ('7', board [5] [5]);
+		Assert.Equal ("77", string.Concat (string.Concat (board).Where (c => "789".Contains (c))));
+		int score = scene.Score ();
+
+		scene.Run ("click Box3-3");
+		scene.Run ("click btnPause");
+		int time = ControllerScript.timeCount;
+		scene.Run ("wait 3");
+		Assert.Equal (time + 6, ControllerScript.timeCount);
+		int cleared = 25 + 25 - 9 - 2;
+		Assert.Equal (score + 5 * cleared * cleared, scene.Score ());
+	}
+
+	[Fact]
 	public void ClockEndsTheRoundWithTheRatePrompt ()
 	{
 		var (scene, cell) = Play.ChallengeWith (n => n >= 2 && n < 5);
