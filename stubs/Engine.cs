@@ -50,7 +50,7 @@ namespace UnityEngine
 				}
 			}
 			foreach (var b in behaviours.ToArray ())
-				if (b.isActiveAndEnabled && behaviours.Contains (b))
+				if (b.isActiveAndEnabled)
 					b.Send ("Update");
 			foreach (var i in invokes.ToArray ()) {
 				if (Due (i.at) && invokes.Remove (i))

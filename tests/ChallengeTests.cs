@@ -77,14 +77,18 @@ public class ChallengeTests
 		int y = board.FindIndex (row => row.Contains ('7')), x = board [y].IndexOf ('7');
 		var square = Enumerable.Range (x - 2, 5).SelectMany (i => Enumerable.Range (y - 2, 5).Select (j => (i, j))).Where (c => c.i >= 0 && c.i < 8 && c.j >= 0 && c.j < 10).ToList ();
 		Assert.All (square, c => Assert.Contains (board [c.j] [c.i], "012347"));
-		int score = scene.Score ();
+		TapBomb (scene, x, y, 1, square.Count - 1);
+	}
 
+	/// <summary>Taps a bomb and pauses, so that only the bombs move the clock, 3 s each; the clear scores 5n².</summary>
+	static void TapBomb (Scene scene, int x, int y, int bombs, int cleared)
+	{
+		int score = scene.Score ();
 		scene.Run ("click Box" + x + "-" + y);
 		scene.Run ("click btnPause");
 		int time = ControllerScript.timeCount;
-		scene.Run ("wait 2");
-		Assert.Equal (time + 3, ControllerScript.timeCount);
-		int cleared = square.Count - 1;
+		scene.Run ("wait 3");
+		Assert.Equal (time + 3 * bombs, ControllerScript.timeCount);
 		Assert.Equal (score + 5 * cleared * cleared, scene.Score ());
 	}
 
@@ -98,27 +102,19 @@ public class ChallengeTests
 		Assert.Equal ('7', board [3] [3]);
 		Assert.Equal ('7', board [5] [5]);
 		Assert.Equal ("77", string.Concat (string.Concat (board).Where (c => "789".Contains (c))));
-		int score = scene.Score ();
-
-		scene.Run ("click Box3-3");
-		scene.Run ("click btnPause");
-		int time = ControllerScript.timeCount;
-		scene.Run ("wait 3");
-		Assert.Equal (time + 6, ControllerScript.timeCount);
-		int cleared = 25 + 25 - 9 - 2;
-		Assert.Equal (score + 5 * cleared * cleared, scene.Score ());
+		TapBomb (scene, 3, 3, 2, 25 + 25 - 9 - 2);
 	}
 
 	[Fact]
 	public void ClockEndsTheRoundWithTheRatePrompt ()
 	{
 		var (scene, cell) = Play.ChallengeWith (n => n >= 2 && n < 5);
-		var screen = scene.Tap (cell);
+		scene.Tap (cell);
 		Assert.Equal ("isShow", scene.challenge.objHigh.GetComponent<Animator> ().lastTrigger);
 		int score = scene.Score ();
 
 		Assert.DoesNotContain ("last10s", scene.Run ("wait 47"));
-		screen = scene.Run ("wait 1");
+		var screen = scene.Run ("wait 1");
 		Assert.Contains ("last10s", screen);
 		Assert.Contains ("tick(Clone)", Children (scene.ui.objSounds));
 
