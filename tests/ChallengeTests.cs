@@ -37,7 +37,7 @@ public class ChallengeTests
 		Assert.Contains ("time: 1:0", screen);
 		Assert.Contains ("panels: cvStartgame\n", screen);
 
-		screen = scene.Run ("wait 1.9");
+		scene.Run ("wait 1.9");
 		Assert.Equal ("1:0", Time (scene));
 		screen = scene.Run ("wait 0.1");
 		Assert.Contains ("time: 0:59", screen);
