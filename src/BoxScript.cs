@@ -15,12 +15,12 @@ public class BoxScript : MonoBehaviour
 	
 	void OnMouseDown ()
 	{
-		if (!ControllerScript.isPause && !ControllerScript.isCalculate) {
+		if (!ControllerScript.isPause && !ControllerScript.isCalculate && !ControllerScript.isTutorials) {
 			StartCoroutine (controlScript.BoxClick (this.name.Replace ("Box", string.Empty)));
 		}
 
-		// Runs after the normal click check, so during the tutorial a tap can start BoxClick twice
-		// when neither flag blocks it.
+		// A tutorial tap is left to this block alone, so BoxClick starts once even when neither
+		// flag above blocks it.
 		if (ControllerScript.isTutorials == true) {
 			ControllerScript.isTutorials = false;
 			StartCoroutine (controlScript.BoxClick (this.name.Replace ("Box", string.Empty)));

@@ -25,6 +25,14 @@ public class ChallengeTests
 		Assert.Contains ("cvStartgame", screen);
 		Assert.All (scene.Board (), row => Assert.Matches ("^[012]{8}$", row));
 		Assert.Contains ("time: 0:59", scene.Run ("wait 2"));
+
+		// OK before the tutorial's tap: the round's first tap is still taken once.
+		scene = Play.Start ();
+		scene.Run ("press ButtonPlayChallenger");
+		scene.Run ("press ButtonOKTutorials");
+		scene.Run ("wait 2");
+		scene.Tap (Play.FindGroup (scene.Board (), n => n >= 2).Value);
+		Assert.Single (Children (scene.ui.objSounds).Split (','), name => name == "eat0(Clone)");
 	}
 
 	[Fact]
