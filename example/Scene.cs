@@ -73,8 +73,8 @@ public class Scene
 		challenge.prefEffect3x3 = Prefab ("effect3x3");
 		challenge.prefEffectTime = Prefab ("effectTime", typeof (RectTransform));
 		challenge.objCanvas = objCanvas;
-		// One colour for each cell code, 0-4 the gems, 7 bomb, 8 star, 9 line-clearer.
-		challenge.listColor = Enumerable.Range (0, 10).Select (i => new Color (i / 10f, 1 - i / 10f, 0.5f)).ToArray ();
+		// One colour for each gem type, 0-4.
+		challenge.listColor = Enumerable.Range (0, 5).Select (i => new Color (i / 5f, 1 - i / 5f, 0.5f)).ToArray ();
 		challenge.txtTime = Label ("time", UIChallenger).gameObject;
 		challenge.Timebar = Enumerable.Range (0, 3).Select (i => Make ("Timebar" + i, UIChallenger.transform, typeof (RectTransform), typeof (Image))).ToArray ();
 		challenge.objTime10s = Label ("last10s", UIChallenger, "10 s left").gameObject;

@@ -729,6 +729,10 @@ public class ControllerScript : MonoBehaviour
 									if (k != tempX || i != tempY) {										
 										if (arrRoot [k] [i] == 9) {
 											list3x10.Add (k + "-" + i);
+										}else if (arrRoot [k] [i] == 8) {
+											// A star caught here is only cleared: the board-wide follow-up it calls is already running.
+											Destroy (objRoot [k] [i].transform.GetChild (0).gameObject);
+											countEat++;
 										}else if (arrRoot [k] [i] != -1) {
 											GameObject eff = Instantiate (prefEffectStar2, objRoot [k] [i].transform.position, Quaternion.identity)as GameObject;
 											eff.GetComponent<ParticleSystem> ().startColor = listColor [arrRoot [k] [i]];
@@ -766,6 +770,9 @@ public class ControllerScript : MonoBehaviour
 									if (j != tempX || t != tempY) {
 										if (arrRoot [j] [t] == 9) {
 											list3x10.Add (j + "-" + t);
+										}else if (arrRoot [j] [t] == 8) {
+											Destroy (objRoot [j] [t].transform.GetChild (0).gameObject);
+											countEat++;
 										}else if (arrRoot [j] [t] != -1) {
 											GameObject eff = Instantiate (prefEffectStar2, objRoot [j] [t].transform.position, Quaternion.identity)as GameObject;
 											eff.GetComponent<ParticleSystem> ().startColor = listColor [arrRoot [j] [t]];
@@ -824,6 +831,9 @@ public class ControllerScript : MonoBehaviour
 									if (j != tempX || t != tempY) {
 										if (arrRoot [j] [t] == 7) {
 											list5x5.Add (j + "-" + t);
+										}else if (arrRoot [j] [t] == 8) {
+											Destroy (objRoot [j] [t].transform.GetChild (0).gameObject);
+											countEat++;
 										}  else if (arrRoot [j] [t] != -1) {
 											GameObject eff = Instantiate (prefEffectStar2, objRoot [j] [t].transform.position, Quaternion.identity)as GameObject;
 											eff.GetComponent<ParticleSystem> ().startColor = listColor [arrRoot [j] [t]];
@@ -865,6 +875,9 @@ public class ControllerScript : MonoBehaviour
 									if (k != tempX || t != tempY) {
 										if (arrRoot [k] [t] == 7) {
 											list5x5.Add (k + "-" + t);
+										}else if (arrRoot [k] [t] == 8) {
+											Destroy (objRoot [k] [t].transform.GetChild (0).gameObject);
+											countEat++;
 										}  else if (arrRoot [k] [t] != -1) {
 											GameObject eff = Instantiate (prefEffectStar2, objRoot [k] [t].transform.position, Quaternion.identity)as GameObject;
 											eff.GetComponent<ParticleSystem> ().startColor = listColor [arrRoot [k] [t]];

@@ -114,6 +114,19 @@ public class ChallengeTests
 	}
 
 	[Fact]
+	public void StarInABlastSetsOffEveryBombAndTheirBlastsClearStarsToo ()
+	{
+		var scene = Play.Challenge (177);
+		foreach (var cell in new[] { (6, 3), (2, 8), (5, 4), (0, 7) })
+			scene.Tap (cell, 3);
+		var board = scene.Board ();
+		Assert.Equal ("8787", new string (new[] { board [4] [5], board [4] [6], board [7] [0], board [9] [2] }));
+		Assert.Equal ("8787", string.Concat (string.Concat (board).Where (c => "789".Contains (c))));
+		TapBomb (scene, 6, 4, 2, 19 + 14);
+		Assert.DoesNotContain (string.Concat (scene.Board ()), c => ".789".Contains (c));
+	}
+
+	[Fact]
 	public void ClockEndsTheRoundWithTheRatePrompt ()
 	{
 		var (scene, cell) = Play.ChallengeWith (n => n >= 2 && n < 5);
