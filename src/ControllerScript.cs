@@ -1012,13 +1012,13 @@ public class ControllerScript : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Seconds to "m:s". For example, 75 gives "1:15".
+	/// Seconds to "m:ss". For example, 75 gives "1:15" and 65 "1:05".
 	/// </summary>
 	private string ConvertTime(int time) {
 		if (time < 60)
-			return "0:" + time.ToString ();
+			return "0:" + time.ToString ("00");
 		else
-			return (time / 60).ToString () + ":" + (time % 60).ToString ();
+			return (time / 60).ToString () + ":" + (time % 60).ToString ("00");
 	}
 
 

@@ -42,11 +42,11 @@ public class ChallengeTests
 		var screen = scene.Run ("press ButtonPlayChallenger");
 		Assert.Equal (10, scene.Board ().Count);
 		Assert.All (scene.Board (), row => Assert.Matches ("^[012]{8}$", row));
-		Assert.Contains ("time: 1:0", screen);
+		Assert.Contains ("time: 1:00", screen);
 		Assert.Contains ("panels: cvStartgame\n", screen);
 
 		scene.Run ("wait 1.9");
-		Assert.Equal ("1:0", Time (scene));
+		Assert.Equal ("1:00", Time (scene));
 		screen = scene.Run ("wait 0.1");
 		Assert.Contains ("time: 0:59", screen);
 		Assert.Contains ("panels: \n", screen);
@@ -140,7 +140,7 @@ public class ChallengeTests
 		Assert.Contains ("tick(Clone)", Children (scene.ui.objSounds));
 
 		screen = scene.Run ("wait 10");
-		Assert.Contains ("time: 0:0", screen);
+		Assert.Contains ("time: 0:00", screen);
 		Assert.Contains ("panels: cvRate\n", screen);
 		Assert.Equal (score, PlayerPrefs.GetInt ("best"));
 		Assert.Equal (score.ToString (), scene.challenge.txtScoreOver.GetComponent<UnityEngine.UI.Text> ().text);

@@ -70,7 +70,7 @@ public class MenuTests
 
 		Assert.Contains ("cvGameover(isHide)", scene.Run ("press ButtonReplay"));
 		var screen = scene.Run ("wait 0.5");
-		Assert.Contains ("time: 1:0  score: 0", screen);
+		Assert.Contains ("time: 1:00  score: 0", screen);
 		Assert.Contains ("panels: cvStartgame\n", screen);
 		Assert.All (scene.Board (), row => Assert.Matches ("^[012]{8}$", row));
 		Assert.Contains ("time: 0:59", scene.Run ("wait 2"));
