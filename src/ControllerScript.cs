@@ -132,7 +132,7 @@ public class ControllerScript : MonoBehaviour
 					arrRoot [j] [i] = Random.Range (0, 3);
 					objRoot [j] [i].GetComponent<BoxCollider2D> ().enabled = false;
 				}
-				GameObject temp = Instantiate (prefListObjectInBox [arrRoot [j] [i]])as GameObject;
+				GameObject temp = Instantiate (prefListObjectInBox [arrRoot [j] [i]]);
 				temp.transform.parent = objRoot [j] [i].transform;
 				// Pieces start 8.825 units above their cell and drop in over 0.8 s.
 				temp.transform.localPosition = new Vector3 (0, 8.825f);
@@ -171,7 +171,7 @@ public class ControllerScript : MonoBehaviour
 				objRoot [j] [i] = transform.GetChild (j).GetChild (i).gameObject;
 				objRoot [j] [i].GetComponent<BoxCollider2D> ().enabled = true;
 				arrRoot [j] [i] = Random.Range (0, 3);
-				GameObject temp = Instantiate (prefListObjectInBox [arrRoot [j] [i]])as GameObject;
+				GameObject temp = Instantiate (prefListObjectInBox [arrRoot [j] [i]]);
 				temp.transform.parent = objRoot [j] [i].transform;
 				temp.transform.localPosition = new Vector3 (0, 8.825f);
 				iTween.MoveTo (temp, iTween.Hash ("position", objRoot [j] [i].transform.position, "time", 0.8f, "easetype", iTween.EaseType.easeOutBack));
@@ -199,7 +199,7 @@ public class ControllerScript : MonoBehaviour
 			if (timeCount < 11) {
 				if (ButtonUIScript.sound == 0) {
 					objTime10s.SetActive (true);
-					GameObject temp = Instantiate (prefSound10s, objSounds.transform)as GameObject;
+					Instantiate (prefSound10s, objSounds.transform);
 					objSounds.GetComponent<AudioSource> ().volume = 0.3f;
 				}
 			}
@@ -272,9 +272,9 @@ public class ControllerScript : MonoBehaviour
 		// combo.
 		if (typeOfBox == 7) {
 			if (ButtonUIScript.sound == 0) {
-				GameObject temp2 = Instantiate (prefSoundEat5x5, objSounds.transform)as GameObject;
+				Instantiate (prefSoundEat5x5, objSounds.transform);
 			}
-			GameObject timeAdd = Instantiate (prefEffectTime)as GameObject;
+			GameObject timeAdd = Instantiate (prefEffectTime);
 			timeAdd.transform.parent = objCanvas.transform;
 			timeAdd.GetComponent<RectTransform> ().position = Camera.main.WorldToScreenPoint (objRoot [x] [y].transform.position);
 			iTween.MoveTo (timeAdd, iTween.Hash ("position", objCanvas.transform.GetChild (0).GetComponent<RectTransform> ().position, "time", 1f, "easetype", iTween.EaseType.easeOutCubic, "oncompletetarget", this.gameObject, "oncomplete", "AddTime"));
@@ -292,7 +292,7 @@ public class ControllerScript : MonoBehaviour
 			}
 			arrRoot [x] [y] = -1;
 			Destroy (objRoot [x] [y].transform.GetChild (0).gameObject);
-			GameObject effB = Instantiate (prefEffectBom5x5, objRoot [x] [y].transform.position, Quaternion.identity)as GameObject;
+			GameObject effB = Instantiate (prefEffectBom5x5, objRoot [x] [y].transform.position, Quaternion.identity);
 			Destroy (effB, 1.5f);
 			yield return new  WaitForSeconds (0.1f);
 			for (int j = x - 2; j < x + 3; j++) {
@@ -312,7 +312,7 @@ public class ControllerScript : MonoBehaviour
 								list3x10.Add (j + "-" + i);
 							}else {
 								if (arrRoot [j] [i] != -1) {
-									GameObject eff = Instantiate (prefEffectStar2, objRoot [j] [i].transform.position, Quaternion.identity)as GameObject;
+									GameObject eff = Instantiate (prefEffectStar2, objRoot [j] [i].transform.position, Quaternion.identity);
 									eff.GetComponent<ParticleSystem> ().startColor = listColor [arrRoot [j] [i]];
 									eff.transform.localEulerAngles = new Vector3 (0, 0, 45);
 									Destroy (eff, 2f);
@@ -330,7 +330,7 @@ public class ControllerScript : MonoBehaviour
 		}else if (typeOfBox == 9) {
 
 			if (ButtonUIScript.sound == 0) {
-				GameObject temp = Instantiate (prefSoundEat3x3, objSounds.transform)as GameObject;
+				Instantiate (prefSoundEat3x3, objSounds.transform);
 			}
 
 			countCombo += 1;
@@ -345,7 +345,7 @@ public class ControllerScript : MonoBehaviour
 			}
 			arrRoot [x] [y] = -1;
 
-			GameObject effSt = Instantiate (prefEffectStar2, objRoot [x] [y].transform.position, Quaternion.identity)as GameObject;
+			GameObject effSt = Instantiate (prefEffectStar2, objRoot [x] [y].transform.position, Quaternion.identity);
 			// listColor is indexed by gem type. Random.Range(0,4) picks one of types 0..3.
 			effSt.GetComponent<ParticleSystem> ().startColor = listColor [Random.Range(0,4)];
 			effSt.transform.localEulerAngles = new Vector3 (0, 0, 45);
@@ -354,7 +354,7 @@ public class ControllerScript : MonoBehaviour
 			Destroy (objRoot [x] [y].transform.GetChild (0).gameObject);
 			for (int j = x - 1; j < x + 2; j++) {
 				if (j >= 0 && j <= 7) {
-					GameObject effB = Instantiate (prefEffect3x3, objRoot [j] [y].transform.position, Quaternion.identity)as GameObject;
+					GameObject effB = Instantiate (prefEffect3x3, objRoot [j] [y].transform.position, Quaternion.identity);
 					Destroy (effB, 2f);
 				}
 			}
@@ -375,7 +375,7 @@ public class ControllerScript : MonoBehaviour
 								list3x10.Add (j + "-" + i);
 							}else {
 								if (arrRoot [j] [i] != -1) {
-									GameObject eff = Instantiate (prefEffectStar2, objRoot [j] [i].transform.position, Quaternion.identity)as GameObject;
+									GameObject eff = Instantiate (prefEffectStar2, objRoot [j] [i].transform.position, Quaternion.identity);
 									eff.GetComponent<ParticleSystem> ().startColor = listColor [arrRoot [j] [i]];
 									eff.transform.localEulerAngles = new Vector3 (0, 0, 45);
 									Destroy (eff, 2f);
@@ -455,12 +455,12 @@ public class ControllerScript : MonoBehaviour
 			if (listBoxEat.Count > 1) {
 				
 				if (ButtonUIScript.sound == 0) {
-					GameObject temp = Instantiate (prefSoundEat0, objSounds.transform)as GameObject;
+					Instantiate (prefSoundEat0, objSounds.transform);
 				}
 
 				// Read the tapped colour before the loop below sets this cell to -1.
 				int colorr = arrRoot [x] [y];
-				GameObject effSt = Instantiate (prefEffectStar, objRoot [x] [y].transform.position, Quaternion.identity)as GameObject;
+				GameObject effSt = Instantiate (prefEffectStar, objRoot [x] [y].transform.position, Quaternion.identity);
 				Destroy (effSt, 5f);
 				for (int i = 0; i < listBoxEat.Count; i++) {
 					int temX = int.Parse (listBoxEat [i].Remove (1));
@@ -497,7 +497,7 @@ public class ControllerScript : MonoBehaviour
 						int temY = int.Parse (listLighting [i].Remove (0, 2));
 						// Dots fly from the first star hit to each star and to every remaining gem
 						// of the tapped type before those are cleared.
-						GameObject effD = Instantiate (prefEfectDot, objRoot [posX] [posY].transform.position, Quaternion.identity)as GameObject;
+						GameObject effD = Instantiate (prefEfectDot, objRoot [posX] [posY].transform.position, Quaternion.identity);
 						effD.GetComponent<SpriteRenderer>().color = listColor [colorr];
 						effD.transform.GetChild (0).GetComponent<ParticleSystem>().startColor = listColor [colorr];
 						iTween.MoveTo (effD, objRoot [temX] [temY].transform.position, 0.5f);
@@ -507,7 +507,7 @@ public class ControllerScript : MonoBehaviour
 						for (int i = 0; i < 10; i++) {
 					
 							if (arrRoot [j] [i] == typeOfBox) {
-								GameObject effD = Instantiate (prefEfectDot, objRoot [posX] [posY].transform.position, Quaternion.identity)as GameObject;
+								GameObject effD = Instantiate (prefEfectDot, objRoot [posX] [posY].transform.position, Quaternion.identity);
 								effD.GetComponent<SpriteRenderer>().color = listColor [colorr];
 								effD.transform.GetChild (0).GetComponent<ParticleSystem>().startColor = listColor [colorr];
 								iTween.MoveTo (effD, objRoot [j] [i].transform.position, 0.5f);
@@ -519,14 +519,14 @@ public class ControllerScript : MonoBehaviour
 					yield return new WaitForSeconds (0.1f);
 
 					if (ButtonUIScript.sound == 0) {
-						GameObject temp1 = Instantiate (prefSoundEatStar, objSounds.transform)as GameObject;
+						Instantiate (prefSoundEatStar, objSounds.transform);
 					}
 					yield return new WaitForSeconds (0.1f);
 					for (int i = 0; i < listLighting.Count; i++) {
 						int temX = int.Parse (listLighting [i].Remove (1));
 						int temY = int.Parse (listLighting [i].Remove (0, 2));
 						Destroy (objRoot [temX] [temY].transform.GetChild (0).gameObject);
-						GameObject effSt2 = Instantiate (prefEffectStar2, objRoot [temX] [temY].transform.position, Quaternion.identity)as GameObject;
+						GameObject effSt2 = Instantiate (prefEffectStar2, objRoot [temX] [temY].transform.position, Quaternion.identity);
 						effSt2.GetComponent<ParticleSystem>().startColor = listColor [colorr];
 						effSt2.transform.localEulerAngles = new Vector3 (0, 0, 45);
 						Destroy (effSt2, 2f);
@@ -540,7 +540,7 @@ public class ControllerScript : MonoBehaviour
 								Destroy (objRoot [j] [i].transform.GetChild (0).gameObject);
 								arrRoot [j] [i] = -1;
 								countEat++;
-								GameObject effSt2 = Instantiate (prefEffectStar2, objRoot [j] [i].transform.position, Quaternion.identity)as GameObject;
+								GameObject effSt2 = Instantiate (prefEffectStar2, objRoot [j] [i].transform.position, Quaternion.identity);
 								effSt2.GetComponent<ParticleSystem>().startColor = listColor [colorr];
 								effSt2.transform.localEulerAngles = new Vector3 (0, 0, 45);
 								Destroy (effSt2, 2f);
@@ -567,12 +567,12 @@ public class ControllerScript : MonoBehaviour
 			// cell is no longer -1, so the refill leaves it in place.
 			if (listBoxEat.Count >= 5 && listBoxEat.Count < 10) {
 				arrRoot [x] [y] = 7;
-				GameObject bomb = Instantiate (prefListObjectInBox [7])as GameObject;
+				GameObject bomb = Instantiate (prefListObjectInBox [7]);
 				bomb.transform.parent = objRoot [x] [y].transform;
 				bomb.transform.localPosition = Vector3.zero;
 			} else if (listBoxEat.Count >= 10) {
 				arrRoot [x] [y] = 8;
-				GameObject star = Instantiate (prefListObjectInBox [8])as GameObject;
+				GameObject star = Instantiate (prefListObjectInBox [8]);
 				star.transform.parent = objRoot [x] [y].transform;
 				star.transform.localPosition = Vector3.zero;
 			}
@@ -589,17 +589,17 @@ public class ControllerScript : MonoBehaviour
 				for (int y1 = list5x5.Count, i = 0; i < y1; i++) {
 					
 					if (ButtonUIScript.sound == 0) {
-						GameObject temp = Instantiate (prefSoundEat5x5, objSounds.transform)as GameObject;
+						Instantiate (prefSoundEat5x5, objSounds.transform);
 					}
 
 					int tempX = int.Parse (list5x5 [0].Remove (1));
 					int tempY = int.Parse (list5x5 [0].Remove (0, 2));
 
 					Destroy (objRoot [tempX] [tempY].transform.GetChild (0).gameObject);
-					GameObject effB = Instantiate (prefEffectBom5x5, objRoot [tempX] [tempY].transform.position, Quaternion.identity)as GameObject;
+					GameObject effB = Instantiate (prefEffectBom5x5, objRoot [tempX] [tempY].transform.position, Quaternion.identity);
 					Destroy (effB, 1.5f);
 				
-					GameObject timeAdd = Instantiate (prefEffectTime)as GameObject;
+					GameObject timeAdd = Instantiate (prefEffectTime);
 					timeAdd.transform.parent = objCanvas.transform;
 					timeAdd.GetComponent<RectTransform> ().position = Camera.main.WorldToScreenPoint (objRoot [tempX] [tempY].transform.position);
 					iTween.MoveTo (timeAdd, iTween.Hash ("position", objCanvas.transform.GetChild (0).GetComponent<RectTransform> ().position, "time", 1.5f, "easetype", iTween.EaseType.easeOutCubic, "oncompletetarget", this.gameObject, "oncomplete", "AddTime"));
@@ -623,7 +623,7 @@ public class ControllerScript : MonoBehaviour
 									}else if (arrRoot [j] [t] == 9) {
 										list3x10.Add (j + "-" + t);
 									}else if (arrRoot [j] [t] != -1) {
-										GameObject eff = Instantiate (prefEffectStar2, objRoot [j] [t].transform.position, Quaternion.identity)as GameObject;
+										GameObject eff = Instantiate (prefEffectStar2, objRoot [j] [t].transform.position, Quaternion.identity);
 										eff.GetComponent<ParticleSystem> ().startColor = listColor [arrRoot [j] [t]];
 										eff.transform.localEulerAngles = new Vector3 (0, 0, 45);
 										Destroy (eff, 2f);
@@ -644,7 +644,7 @@ public class ControllerScript : MonoBehaviour
 				for (int y1 = list3x10.Count, i = 0; i < y1; i++) {
 
 					if (ButtonUIScript.sound == 0) {
-						GameObject temp = Instantiate (prefSoundEat3x3, objSounds.transform)as GameObject;
+						Instantiate (prefSoundEat3x3, objSounds.transform);
 					}
 
 					int tempX = int.Parse (list3x10 [0].Remove (1));
@@ -652,7 +652,7 @@ public class ControllerScript : MonoBehaviour
 					Destroy (objRoot [tempX] [tempY].transform.GetChild (0).gameObject);
 					for (int j = tempX - 1; j < tempX + 2; j++) {
 						if (j >= 0 && j <= 7) {
-							GameObject effB = Instantiate (prefEffect3x3, objRoot [j] [tempY].transform.position, Quaternion.identity)as GameObject;
+							GameObject effB = Instantiate (prefEffect3x3, objRoot [j] [tempY].transform.position, Quaternion.identity);
 							Destroy (effB, 2f);
 						}
 
@@ -671,7 +671,7 @@ public class ControllerScript : MonoBehaviour
 									} else if (arrRoot [j] [t] == 9) {
 										list3x10.Add (j + "-" + t);
 									}else if (arrRoot [j] [t] != -1) {
-										GameObject eff = Instantiate (prefEffectStar2, objRoot [j] [t].transform.position, Quaternion.identity)as GameObject;
+										GameObject eff = Instantiate (prefEffectStar2, objRoot [j] [t].transform.position, Quaternion.identity);
 										eff.GetComponent<ParticleSystem> ().startColor = listColor [arrRoot [j] [t]];
 										eff.transform.localEulerAngles = new Vector3 (0, 0, 45);
 										Destroy (eff, 2f);
@@ -692,7 +692,7 @@ public class ControllerScript : MonoBehaviour
 		if (is5x5Lighting) {
 			
 			if (ButtonUIScript.sound == 0) {
-				GameObject temp1 = Instantiate (prefSoundEatStar, objSounds.transform)as GameObject;
+				Instantiate (prefSoundEatStar, objSounds.transform);
 			}
 			// Every bomb still on the board is queued and emptied, then detonated in waves.
 			for (int j = 0; j < 8; j++) {
@@ -708,17 +708,17 @@ public class ControllerScript : MonoBehaviour
 					for (int d = 0; d < list5x5.Count; d++) {
 
 						if (ButtonUIScript.sound == 0) {
-							GameObject temp = Instantiate (prefSoundEat5x5, objSounds.transform)as GameObject;
+							Instantiate (prefSoundEat5x5, objSounds.transform);
 						}
 
 						int tempX = int.Parse (list5x5 [0].Remove (1));
 						int tempY = int.Parse (list5x5 [0].Remove (0, 2));
 
-						GameObject effB = Instantiate (prefEffectBom5x5, objRoot [tempX] [tempY].transform.position, Quaternion.identity)as GameObject;
+						GameObject effB = Instantiate (prefEffectBom5x5, objRoot [tempX] [tempY].transform.position, Quaternion.identity);
 						Destroy (effB, 1.5f);
 						Destroy (objRoot [tempX] [tempY].transform.GetChild (0).gameObject);
 					
-						GameObject timeAdd = Instantiate (prefEffectTime)as GameObject;
+						GameObject timeAdd = Instantiate (prefEffectTime);
 						timeAdd.transform.parent = objCanvas.transform;
 						timeAdd.GetComponent<RectTransform> ().position = Camera.main.WorldToScreenPoint (objRoot [tempX] [tempY].transform.position);
 						iTween.MoveTo (timeAdd, iTween.Hash ("position", objCanvas.transform.GetChild (0).GetComponent<RectTransform> ().position, "time", 1.5f, "easetype", iTween.EaseType.easeOutCubic, "oncompletetarget", this.gameObject, "oncomplete", "AddTime"));
@@ -734,7 +734,7 @@ public class ControllerScript : MonoBehaviour
 											Destroy (objRoot [k] [i].transform.GetChild (0).gameObject);
 											countEat++;
 										}else if (arrRoot [k] [i] != -1) {
-											GameObject eff = Instantiate (prefEffectStar2, objRoot [k] [i].transform.position, Quaternion.identity)as GameObject;
+											GameObject eff = Instantiate (prefEffectStar2, objRoot [k] [i].transform.position, Quaternion.identity);
 											eff.GetComponent<ParticleSystem> ().startColor = listColor [arrRoot [k] [i]];
 											eff.transform.localEulerAngles = new Vector3 (0, 0, 45);
 											Destroy (eff, 2f);
@@ -753,7 +753,7 @@ public class ControllerScript : MonoBehaviour
 					for (int y1 = list3x10.Count, i = 0; i < y1; i++) {
 
 						if (ButtonUIScript.sound == 0) {
-							GameObject temp = Instantiate (prefSoundEat3x3, objSounds.transform)as GameObject;
+							Instantiate (prefSoundEat3x3, objSounds.transform);
 						}
 
 						int tempX = int.Parse (list3x10 [0].Remove (1));
@@ -761,7 +761,7 @@ public class ControllerScript : MonoBehaviour
 						Destroy (objRoot [tempX] [tempY].transform.GetChild (0).gameObject);
 						for (int j = tempX - 1; j < tempX + 2; j++) {
 							if (j >= 0 && j <= 7) {
-								GameObject effB = Instantiate (prefEffect3x3, objRoot [j] [tempY].transform.position, Quaternion.identity)as GameObject;
+								GameObject effB = Instantiate (prefEffect3x3, objRoot [j] [tempY].transform.position, Quaternion.identity);
 								Destroy (effB, 2f);
 							}
 
@@ -774,7 +774,7 @@ public class ControllerScript : MonoBehaviour
 											Destroy (objRoot [j] [t].transform.GetChild (0).gameObject);
 											countEat++;
 										}else if (arrRoot [j] [t] != -1) {
-											GameObject eff = Instantiate (prefEffectStar2, objRoot [j] [t].transform.position, Quaternion.identity)as GameObject;
+											GameObject eff = Instantiate (prefEffectStar2, objRoot [j] [t].transform.position, Quaternion.identity);
 											eff.GetComponent<ParticleSystem> ().startColor = listColor [arrRoot [j] [t]];
 											eff.transform.localEulerAngles = new Vector3 (0, 0, 45);
 											Destroy (eff, 2f);
@@ -797,7 +797,7 @@ public class ControllerScript : MonoBehaviour
 		if (is3x10Lighting) {
 
 			if (ButtonUIScript.sound == 0) {
-				GameObject temp1 = Instantiate (prefSoundEatStar, objSounds.transform)as GameObject;
+				Instantiate (prefSoundEatStar, objSounds.transform);
 			}
 
 			// Every line-clearer still on the board is queued and emptied, then fired in waves.
@@ -814,7 +814,7 @@ public class ControllerScript : MonoBehaviour
 					for (int d = 0; d < list3x10.Count; d++) {
 
 						if (ButtonUIScript.sound == 0) {
-							GameObject temp = Instantiate (prefSoundEat3x3, objSounds.transform)as GameObject;
+							Instantiate (prefSoundEat3x3, objSounds.transform);
 						}
 
 						int tempX = int.Parse (list3x10 [0].Remove (1));
@@ -822,7 +822,7 @@ public class ControllerScript : MonoBehaviour
 						Destroy (objRoot [tempX] [tempY].transform.GetChild (0).gameObject);
 						for (int j = tempX - 1; j < tempX + 2; j++) {
 							if (j >= 0 && j <= 7) {
-								GameObject effB = Instantiate (prefEffect3x3, objRoot [j] [tempY].transform.position, Quaternion.identity)as GameObject;
+								GameObject effB = Instantiate (prefEffect3x3, objRoot [j] [tempY].transform.position, Quaternion.identity);
 								Destroy (effB, 2f);
 							}
 
@@ -835,7 +835,7 @@ public class ControllerScript : MonoBehaviour
 											Destroy (objRoot [j] [t].transform.GetChild (0).gameObject);
 											countEat++;
 										}  else if (arrRoot [j] [t] != -1) {
-											GameObject eff = Instantiate (prefEffectStar2, objRoot [j] [t].transform.position, Quaternion.identity)as GameObject;
+											GameObject eff = Instantiate (prefEffectStar2, objRoot [j] [t].transform.position, Quaternion.identity);
 											eff.GetComponent<ParticleSystem> ().startColor = listColor [arrRoot [j] [t]];
 											eff.transform.localEulerAngles = new Vector3 (0, 0, 45);
 											Destroy (eff, 2f);
@@ -854,17 +854,17 @@ public class ControllerScript : MonoBehaviour
 					for (int j = list5x5.Count, i = 0; i < j; i++) {
 
 						if (ButtonUIScript.sound == 0) {
-							GameObject temp = Instantiate (prefSoundEat5x5, objSounds.transform)as GameObject;
+							Instantiate (prefSoundEat5x5, objSounds.transform);
 						}
 
 						int tempX = int.Parse (list5x5 [0].Remove (1));
 						int tempY = int.Parse (list5x5 [0].Remove (0, 2));
 
-						GameObject effB = Instantiate (prefEffectBom5x5, objRoot [tempX] [tempY].transform.position, Quaternion.identity)as GameObject;
+						GameObject effB = Instantiate (prefEffectBom5x5, objRoot [tempX] [tempY].transform.position, Quaternion.identity);
 						Destroy (effB, 1.5f);
 						Destroy (objRoot [tempX] [tempY].transform.GetChild (0).gameObject);
 					
-						GameObject timeAdd = Instantiate (prefEffectTime)as GameObject;
+						GameObject timeAdd = Instantiate (prefEffectTime);
 						timeAdd.transform.parent = objCanvas.transform;
 						timeAdd.GetComponent<RectTransform> ().position = Camera.main.WorldToScreenPoint (objRoot [tempX] [tempY].transform.position);
 						iTween.MoveTo (timeAdd, iTween.Hash ("position", objCanvas.transform.GetChild (0).GetComponent<RectTransform> ().position, "time", 1.5f, "easetype", iTween.EaseType.easeOutCubic, "oncompletetarget", this.gameObject, "oncomplete", "AddTime"));
@@ -879,7 +879,7 @@ public class ControllerScript : MonoBehaviour
 											Destroy (objRoot [k] [t].transform.GetChild (0).gameObject);
 											countEat++;
 										}  else if (arrRoot [k] [t] != -1) {
-											GameObject eff = Instantiate (prefEffectStar2, objRoot [k] [t].transform.position, Quaternion.identity)as GameObject;
+											GameObject eff = Instantiate (prefEffectStar2, objRoot [k] [t].transform.position, Quaternion.identity);
 											eff.GetComponent<ParticleSystem> ().startColor = listColor [arrRoot [k] [t]];
 											eff.transform.localEulerAngles = new Vector3 (0, 0, 45);
 											Destroy (eff, 2f);
@@ -952,7 +952,7 @@ public class ControllerScript : MonoBehaviour
 							arrRoot [j] [i] = Random.Range (0, 5);
 						}
 
-						GameObject temp = Instantiate (prefListObjectInBox [arrRoot [j] [i]])as GameObject;
+						GameObject temp = Instantiate (prefListObjectInBox [arrRoot [j] [i]]);
 
 						if (arrRoot [j] [i] == 9) {
 							temp.GetComponent<SpriteRenderer> ().sprite = spr3x3 [Random.Range (0, 6)];
@@ -1001,7 +1001,7 @@ public class ControllerScript : MonoBehaviour
 		Timebar [1].GetComponent<Image> ().fillAmount = ((float)timeCount)/60-1;
 		Timebar [2].GetComponent<Image> ().fillAmount = ((float)timeCount)/60-2;
 		if (ButtonUIScript.sound == 0) {
-			GameObject temp1 = Instantiate (prefSoundAddtime, objSounds.transform)as GameObject;
+			Instantiate (prefSoundAddtime, objSounds.transform);
 		}
 	}
 
@@ -1026,14 +1026,14 @@ public class ControllerScript : MonoBehaviour
 	private void CreateSoundEat1()
 	{
 		if (ButtonUIScript.sound == 0) {
-			GameObject temp = Instantiate (prefSoundEat1, objSounds.transform)as GameObject;
+			Instantiate (prefSoundEat1, objSounds.transform);
 		}
 	}
 
 	private void CreateRoiKC()
 	{
 		if (ButtonUIScript.sound == 0) {
-			GameObject temp3 = Instantiate (prefSoundRoiKC, objSounds.transform)as GameObject;
+			Instantiate (prefSoundRoiKC, objSounds.transform);
 		}
 	}
 }
