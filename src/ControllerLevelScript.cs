@@ -239,8 +239,8 @@ public class ControllerLevelScript : MonoBehaviour
             int countSound = 0;
             for (int i = listBoxEat.Count - 1; i >= 0; i--)
             {
-                int x = int.Parse(listBoxEat[i].ToString().Remove(1));
-                int y = int.Parse(listBoxEat[i].ToString().Remove(0, 2));
+                int x = int.Parse(listBoxEat[i].Remove(1));
+                int y = int.Parse(listBoxEat[i].Remove(0, 2));
                 GameObject obj = objRoot[x][y].transform.GetChild(0).gameObject;
                 obj.GetComponent<Animator>().SetTrigger("isEat");
                 // Delayed so the "isEat" animation can play before the sprite goes.
