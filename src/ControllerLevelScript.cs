@@ -605,40 +605,40 @@ public class ControllerLevelScript : MonoBehaviour
             }
 
             listBoxEat = new List<string>();
-            List<string> lst = new List<string>() { x + "-" + y };
+            List<string> listBoxCheck = new List<string>() { x + "-" + y };
             // Breadth-first flood fill. The tapped cell is not seeded into listBoxEat and is only
             // added when a neighbour sees it. So a lone block gives countEat 0, and a group of n≥2
             // gives exactly n.
-            while (lst.Count > 0)
+            while (listBoxCheck.Count > 0)
             {
-                int fromX = int.Parse(lst[0].Remove(1));
-                int fromY = int.Parse(lst[0].Remove(0, 2));
+                int fromX = int.Parse(listBoxCheck[0].Remove(1));
+                int fromY = int.Parse(listBoxCheck[0].Remove(0, 2));
 
                 if (fromX - 1 >= 0 && !listBoxEat.Contains((fromX - 1) + "-" + fromY) && arrRoot[fromX - 1][fromY] == arrId)
                 {
-                    lst.Add((fromX - 1) + "-" + fromY);
+                    listBoxCheck.Add((fromX - 1) + "-" + fromY);
                     listBoxEat.Add((fromX - 1) + "-" + fromY);
                     countEat++;
                 }
                 if (fromX + 1 <= 9 && !listBoxEat.Contains((fromX + 1) + "-" + fromY) && arrRoot[fromX + 1][fromY] == arrId)
                 {
-                    lst.Add((fromX + 1) + "-" + fromY);
+                    listBoxCheck.Add((fromX + 1) + "-" + fromY);
                     listBoxEat.Add((fromX + 1) + "-" + fromY);
                     countEat++;
                 }
                 if (fromY - 1 >= 0 && !listBoxEat.Contains(fromX + "-" + (fromY - 1)) && arrRoot[fromX][fromY - 1] == arrId)
                 {
-                    lst.Add(fromX + "-" + (fromY - 1));
+                    listBoxCheck.Add(fromX + "-" + (fromY - 1));
                     listBoxEat.Add(fromX + "-" + (fromY - 1));
                     countEat++;
                 }
                 if (fromY + 1 <= 9 && !listBoxEat.Contains(fromX + "-" + (fromY + 1)) && arrRoot[fromX][fromY + 1] == arrId)
                 {
-                    lst.Add(fromX + "-" + (fromY + 1));
+                    listBoxCheck.Add(fromX + "-" + (fromY + 1));
                     listBoxEat.Add(fromX + "-" + (fromY + 1));
                     countEat++;
                 }
-                lst.RemoveAt(0);
+                listBoxCheck.RemoveAt(0);
             }
 
             // Preview: every block is dimmed to 0.75 grey, then the group is set back to white and
