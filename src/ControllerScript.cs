@@ -458,8 +458,6 @@ public class ControllerScript : MonoBehaviour
 					Instantiate (prefSoundEat0, objSounds.transform);
 				}
 
-				// Read the tapped colour before the loop below sets this cell to -1.
-				int colorr = arrRoot [x] [y];
 				GameObject effSt = Instantiate (prefEffectStar, objRoot [x] [y].transform.position, Quaternion.identity);
 				Destroy (effSt, 5f);
 				for (int i = 0; i < listBoxEat.Count; i++) {
@@ -498,8 +496,8 @@ public class ControllerScript : MonoBehaviour
 						// Dots fly from the first star hit to each star and to every remaining gem
 						// of the tapped type before those are cleared.
 						GameObject effD = Instantiate (prefEfectDot, objRoot [posX] [posY].transform.position, Quaternion.identity);
-						effD.GetComponent<SpriteRenderer>().color = listColor [colorr];
-						effD.transform.GetChild (0).GetComponent<ParticleSystem>().startColor = listColor [colorr];
+						effD.GetComponent<SpriteRenderer>().color = listColor [typeOfBox];
+						effD.transform.GetChild (0).GetComponent<ParticleSystem>().startColor = listColor [typeOfBox];
 						iTween.MoveTo (effD, objRoot [temX] [temY].transform.position, 0.5f);
 						Destroy (effD, 0.5f);
 					}
@@ -508,8 +506,8 @@ public class ControllerScript : MonoBehaviour
 					
 							if (arrRoot [j] [i] == typeOfBox) {
 								GameObject effD = Instantiate (prefEfectDot, objRoot [posX] [posY].transform.position, Quaternion.identity);
-								effD.GetComponent<SpriteRenderer>().color = listColor [colorr];
-								effD.transform.GetChild (0).GetComponent<ParticleSystem>().startColor = listColor [colorr];
+								effD.GetComponent<SpriteRenderer>().color = listColor [typeOfBox];
+								effD.transform.GetChild (0).GetComponent<ParticleSystem>().startColor = listColor [typeOfBox];
 								iTween.MoveTo (effD, objRoot [j] [i].transform.position, 0.5f);
 								Destroy (effD, 0.5f);
 							}
@@ -527,7 +525,7 @@ public class ControllerScript : MonoBehaviour
 						int temY = int.Parse (listLighting [i].Remove (0, 2));
 						Destroy (objRoot [temX] [temY].transform.GetChild (0).gameObject);
 						GameObject effSt2 = Instantiate (prefEffectStar2, objRoot [temX] [temY].transform.position, Quaternion.identity);
-						effSt2.GetComponent<ParticleSystem>().startColor = listColor [colorr];
+						effSt2.GetComponent<ParticleSystem>().startColor = listColor [typeOfBox];
 						effSt2.transform.localEulerAngles = new Vector3 (0, 0, 45);
 						Destroy (effSt2, 2f);
 					}
@@ -541,7 +539,7 @@ public class ControllerScript : MonoBehaviour
 								arrRoot [j] [i] = -1;
 								countEat++;
 								GameObject effSt2 = Instantiate (prefEffectStar2, objRoot [j] [i].transform.position, Quaternion.identity);
-								effSt2.GetComponent<ParticleSystem>().startColor = listColor [colorr];
+								effSt2.GetComponent<ParticleSystem>().startColor = listColor [typeOfBox];
 								effSt2.transform.localEulerAngles = new Vector3 (0, 0, 45);
 								Destroy (effSt2, 2f);
 							}
