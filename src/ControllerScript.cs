@@ -83,8 +83,8 @@ public class ControllerScript : MonoBehaviour
 
 	private IEnumerator GetNotification()
 	{
-		string head = "https://docs.google.com/spreadsheets/d/SPREADSHEET_ID/pub?gid=SHEET_GID&single=true&output=csv";
-		WWW www = new WWW (head);
+		string url = "https://docs.google.com/spreadsheets/d/SPREADSHEET_ID/pub?gid=SHEET_GID&single=true&output=csv";
+		WWW www = new WWW (url);
 		yield return www;
 		if (www.error == null) {
 			var strArr = www.text.Split(new char[] {'\n'});
