@@ -463,13 +463,13 @@ public class ControllerScript : MonoBehaviour
 				for (int i = 0; i < listBoxEat.Count; i++) {
 					int temX = int.Parse (listBoxEat [i].Remove (1));
 					int temY = int.Parse (listBoxEat [i].Remove (0, 2));
-					GameObject eff = objRoot [temX] [temY].transform.GetChild (0).gameObject;
+					GameObject gem = objRoot [temX] [temY].transform.GetChild (0).gameObject;
 					// Unparenting the gem keeps it out of the refill reparenting while it flies to
 					// the tapped cell and is destroyed after 0.3 s.
-					eff.transform.parent = null;
-					eff.GetComponent<Animator> ().SetTrigger ("isEat");
-					Destroy (eff, 0.3f);
-					iTween.MoveTo (eff, objRoot [x] [y].transform.position, 0.3f);
+					gem.transform.parent = null;
+					gem.GetComponent<Animator> ().SetTrigger ("isEat");
+					Destroy (gem, 0.3f);
+					iTween.MoveTo (gem, objRoot [x] [y].transform.position, 0.3f);
 					arrRoot [temX] [temY] = -1;
 				}
 
